@@ -1,0 +1,7 @@
+/// <summary>
+/// Which kind of agent is attacking: a monster or the golem.
+/// </summary>
+public enum AttackAgentType {
+    Monster,
+    Golem
+}

@@ -1,0 +1,6 @@
+namespace Project.Source.PointClick.Test
+{
+    public class BaseTestNavmeshAgent
+    {
+    }
+}
