@@ -61,7 +61,7 @@ namespace Project.Source.UnitsBehaviour.Villager
         private void Awake()
         {
             _agent = GetComponent<NavMeshAgent>();
-            _highlight = new UnitHighlightBinding(transform, useGoodRender: true);
+            _highlight = new UnitHighlightBinding(transform, includeTopMarker: true);
             _fsm = BuildStateMachine();
 
             _collider = GetComponent<Collider>();
