@@ -128,7 +128,15 @@ namespace UnityEngine
         internal static IEnumerable<T> Live<T>() where T : Component =>
             SceneObjects().SelectMany(go => go.m_Components.OfType<T>()).OrderBy(ExecutionOrder);
 
-        static int ExecutionOrder(Component c) => c.GetType().GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+        static readonly Dictionary<Type, int> s_Orders = new Dictionary<Type, int>();
+
+        static int ExecutionOrder(Component c)
+        {
+            Type type = c.GetType();
+            if (!s_Orders.TryGetValue(type, out int order))
+                s_Orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>(true)?.order ?? 0;
+            return order;
+        }
 
         static IEnumerable<GameObject> Hierarchy(Transform root) =>
             new[] { root.gameObject }.Concat(root.m_Children.ToArray().SelectMany(Hierarchy));
