@@ -97,8 +97,6 @@ namespace UnityEngine
             return AxisAngle(Vector3.up, ey) * AxisAngle(Vector3.right, ex) * AxisAngle(Vector3.forward, ez);
         }
 
-        public static Quaternion Euler(Vector3 e) => Euler(e.x, e.y, e.z);
-
         public Vector3 eulerAngles
         {
             get
@@ -263,7 +261,6 @@ namespace UnityEngine
         public static int Min(int a, int b) => a < b ? a : b;
         public static float Abs(float f) => MathF.Abs(f);
         public static int CeilToInt(float f) => (int)MathF.Ceiling(f);
-        public static int RoundToInt(float f) => (int)MathF.Round(f);
     }
 
     /// <summary>One seeded generator; play start reseeds it so runs repeat.</summary>

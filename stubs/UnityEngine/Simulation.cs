@@ -284,13 +284,12 @@ namespace UnityEngine
         public static float deltaTime { get; private set; }
         public static float unscaledDeltaTime { get; private set; }
         public static float time { get; private set; }
-        public static float unscaledTime { get; private set; }
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
         internal static void Reset()
         {
-            deltaTime = unscaledDeltaTime = time = unscaledTime = 0f;
+            deltaTime = unscaledDeltaTime = time = 0f;
             timeScale = 1f;
             frameCount = 0;
         }
@@ -301,7 +300,6 @@ namespace UnityEngine
             unscaledDeltaTime = step;
             deltaTime = step * timeScale;
             time += deltaTime;
-            unscaledTime += step;
         }
     }
 

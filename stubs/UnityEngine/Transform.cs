@@ -20,10 +20,6 @@ namespace UnityEngine
             set => SetParent(value, true);
         }
 
-        public int childCount => m_Children.Count;
-
-        public Transform GetChild(int index) => m_Children[index];
-
         public Vector3 lossyScale => m_Parent == null ? localScale : Vector3.Scale(m_Parent.lossyScale, localScale);
 
         public Vector3 position
@@ -36,12 +32,6 @@ namespace UnityEngine
         {
             get => m_Parent == null ? localRotation : m_Parent.rotation * localRotation;
             set => localRotation = m_Parent == null ? value : Quaternion.Inverse(m_Parent.rotation) * value;
-        }
-
-        public Vector3 eulerAngles
-        {
-            get => rotation.eulerAngles;
-            set => rotation = Quaternion.Euler(value);
         }
 
         public Vector3 forward => rotation * Vector3.forward;

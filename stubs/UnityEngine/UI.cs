@@ -14,14 +14,7 @@ namespace UnityEngine
 
     public sealed class RenderTexture : Texture
     {
-        public RenderTexture(int width, int height, int depth, RenderTextureFormat format)
-        {
-            this.width = width;
-            this.height = height;
-        }
-
-        public int width { get; }
-        public int height { get; }
+        public RenderTexture(int width, int height, int depth, RenderTextureFormat format) { }
 
         public void Release() { }
     }
