@@ -105,6 +105,12 @@ public class CommandTests
         Play.Escort(a);
         Play.Escort(b);
         Play.Click(1, Play.Scene("SacrificeTotem").transform);
+        for (int i = 0; i < 500 && (a || b); i++)
+            Simulation.Step();
+        // One heart-break effect per victim, the second after the ritual's interval.
+        Assert.Single(Play.All<Transform>(), t => t.name == "health_break_fx(Clone)");
+        Play.Run(0.4f);
+        Assert.Equal(2, Play.All<Transform>().Count(t => t.name == "health_break_fx(Clone)"));
         Play.Run(8f);
 
         Assert.False(a || b);
