@@ -47,9 +47,7 @@ namespace UnityEngine
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => Current;
 
         public void SetBool(int id, bool value) => m_Bools[id] = value;
-        public bool GetBool(int id) => m_Bools.TryGetValue(id, out bool value) && value;
         public void SetFloat(int id, float value) => m_Floats[id] = value;
-        public float GetFloat(int id) => m_Floats.TryGetValue(id, out float value) ? value : 0f;
 
         /// <summary>Entering the state that already plays keeps it playing rather than restarting it.</summary>
         public void SetTrigger(int id)

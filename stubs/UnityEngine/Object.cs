@@ -112,7 +112,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)m_Components[0];
-        public GameObject gameObject => this;
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
