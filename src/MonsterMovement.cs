@@ -26,6 +26,7 @@ public class MonsterMovement : MonoBehaviour
     private float m_KnockbackLockUntil;
     private ObstacleAvoidanceType m_DefaultAvoidance;
     private Coroutine m_KnockbackRoutine;
+    private bool m_AgentUpdatePosition;
     public bool IsKnockbackActive => m_KnockbackRoutine != null;
 
     public event System.Action KnockbackCompleted;
@@ -42,6 +43,11 @@ public class MonsterMovement : MonoBehaviour
 
     void Start()
     {
+        m_Agent.speed = m_Config != null ? m_Config.MoveSpeed : m_Agent.speed;
+        float attackRange = m_MeleeAttack != null ? m_MeleeAttack.AttackRange : 2f;
+        // Stops well inside attack range; with the 2 fallback range that gives 0.3.
+        m_Agent.stoppingDistance = attackRange * 0.15f;
+
         // A target set by SetTarget before Start wins over the tagged search.
         if (m_Target == null)
         {
@@ -61,10 +67,6 @@ public class MonsterMovement : MonoBehaviour
         }
 
         m_LastTargetPosition = m_Target.position;
-        m_Agent.speed = m_Config != null ? m_Config.MoveSpeed : m_Agent.speed;
-        float attackRange = m_MeleeAttack != null ? m_MeleeAttack.AttackRange : 2f;
-        // Stops well inside attack range; with the 2 fallback range that gives 0.3.
-        m_Agent.stoppingDistance = attackRange * 0.15f;
         SetSurroundDestination();
     }
 
@@ -225,6 +227,9 @@ public class MonsterMovement : MonoBehaviour
         if (m_KnockbackRoutine != null)
         {
             StopCoroutine(m_KnockbackRoutine);
+            // A stopped coroutine need not run its finally block, so the agent gets back the
+            // updatePosition saved by the first push before the new push saves it again.
+            m_Agent.updatePosition = m_AgentUpdatePosition;
         }
 
         m_KnockbackRoutine = StartCoroutine(KnockbackRoutine(source, distance));
@@ -253,7 +258,7 @@ public class MonsterMovement : MonoBehaviour
 
         Vector3 start = transform.position;
         Vector3 end = ResolveKnockbackEnd(start, away, distance);
-        bool agentUpdatePosition = m_Agent.updatePosition;
+        m_AgentUpdatePosition = m_Agent.updatePosition;
         // The transform is moved by hand, so the agent must not write its own position back
         // meanwhile.
         m_Agent.updatePosition = false;
@@ -281,9 +286,9 @@ public class MonsterMovement : MonoBehaviour
         }
         finally
         {
-            // Runs even when StopCoroutine cuts the push short, so the flag, updatePosition and
-            // the event stay consistent.
-            m_Agent.updatePosition = agentUpdatePosition;
+            // Runs when the push ends; a push cut short by a new one is restored in
+            // ApplyKnockbackFrom.
+            m_Agent.updatePosition = m_AgentUpdatePosition;
             m_KnockbackRoutine = null;
             KnockbackCompleted?.Invoke();
         }

@@ -497,6 +497,10 @@ public class WaveSystem : MonoBehaviour
         if (target.clip != null)
             target.Play();
 
+        // Set as the fade starts, so a fade that interrupts this one fades the target out rather
+        // than taking it for already playing.
+        _activeTheme = target;
+
         // Floor of 0.01s avoids division by zero when the crossfade duration is 0 or negative.
         float duration = Mathf.Max(_themeCrossfadeDuration, 0.01f);
         float elapsed = 0f;
@@ -521,7 +525,6 @@ public class WaveSystem : MonoBehaviour
         }
 
         target.volume = targetVolume;
-        _activeTheme = target;
         _themeCrossfade = null;
     }
 

@@ -4,6 +4,7 @@ using Project.Source.PointClick;
 using Project.Source.PointClick.Commands;
 using Project.Source.PointClick.Targets;
 using Project.Source.PointClick.Test;
+using Project.Source.UnitsBehaviour.Golem;
 using Project.Source.UnitsBehaviour.Villager;
 using TMPro;
 using UnityEngine;
@@ -69,6 +70,22 @@ public class CommandTests
         Play.Click(1, new Vector3(10, 0, 0));
         Play.Run(5f);
         Assert.True(Vector3.Distance(villager.transform.position, Play.Golem.transform.position) < 5f);
+    }
+
+    [Fact]
+    public void Follow_RefusedForADeadVillager_AnotherGolemTakesTheFollowerFromTheFirst()
+    {
+        Play.Start();
+        var first = Play.Golem;
+        var second = Game.SpawnAt("Golem", new Vector3(4, 0, 4)).GetComponent<GolemBehaviour>();
+        VillagerBehaviour dead = Play.Villagers[0], villager = Play.Villagers[1];
+        Play.Health(dead).TakeDamage(40f);
+        dead.BeginFollow(first);
+        Assert.False(first.HasFollower);
+
+        villager.BeginFollow(first);
+        villager.BeginFollow(second);
+        Assert.Equal((0, 1), (first.Followers.Count, second.Followers.Count));
     }
 
     [Fact]

@@ -58,6 +58,19 @@ public class TutorialTests
     }
 
     [Fact]
+    public void Tutorial_StoppedEarly_FreesBuildingsAndTotem_TopHintIsCentred()
+    {
+        Play.Start(tutorialDone: false);
+        Assert.False(Box("Barn").enabled || Box("SacrificeTotem").enabled);
+        Play.All<TutorialPresenter>().Single().StopSequence();
+        Assert.True(Box("Barn").enabled && Box("SacrificeTotem").enabled);
+
+        TutorialServices.Instance.Show("top", TutorialAnchor.Top);
+        var panel = Play.All<TutorialOverlayView>().Single().transform.Find("Canvas/Panel").GetComponent<RectTransform>();
+        Assert.Equal(new Vector2(0.5f, 1f), panel.pivot);
+    }
+
+    [Fact]
     public void ColliderRegistry_LockKeepsFirstStates_LocksLateJoiners_UnlockRestoresAndSkipsGoneColliders()
     {
         Play.Start();

@@ -92,7 +92,7 @@ namespace Project.Source.Tutorial
             switch (anchor)
             {
                 case TutorialAnchor.Top:
-                    AnchorPanel(_panelRoot, new Vector2(0.5f, 1f), new Vector2(0f, -CornerMarginY), new Vector2(0f, 1f));
+                    AnchorPanel(_panelRoot, new Vector2(0.5f, 1f), new Vector2(0f, -CornerMarginY), new Vector2(0.5f, 1f));
                     break;
                 case TutorialAnchor.Center:
                     AnchorPanel(_panelRoot, new Vector2(0.5f, 0.5f), Vector2.zero, new Vector2(0.5f, 0.5f));

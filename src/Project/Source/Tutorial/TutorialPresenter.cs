@@ -114,6 +114,11 @@ namespace Project.Source.Tutorial
             _runner.AllStepsCompleted -= HandleSequenceCompleted;
             _runner.Stop();
             _runner = null;
+
+            // A cancelled walkthrough frees the groups it locked, so buildings and the totem stay
+            // usable; BeginSequence locks them again when it starts over.
+            TutorialColliderRegistry.Unlock(TutorialColliderGroup.Buildings);
+            TutorialColliderRegistry.Unlock(TutorialColliderGroup.SacrificeTotem);
         }
 
         void HandleSequenceCompleted()

@@ -120,9 +120,8 @@ namespace Project.Source.Tutorial.Steps
             _waitingForFollower = false;
             TutorialColliderRegistry.Unlock(TutorialColliderGroup.Villagers);
             // May run while a selection handler from BeginWaitingForFollower is still attached;
-            // BeginSacrificeInstructions reassigns _selectionHandler without removing the old
-            // delegate, which is the same method, so the flag being false makes it show the totem
-            // hint.
+            // BeginSacrificeInstructions removes it before subscribing again, and the flag being
+            // false makes the handler show the totem hint.
             BeginSacrificeInstructions();
         }
 
@@ -141,6 +140,7 @@ namespace Project.Source.Tutorial.Steps
 
             Context.ShowHint(SelectGolemMessage);
 
+            UnsubscribeSelection();
             _selectionHandler = OnSelectionChanged;
             if (PointClickServices.Instance != null)
             {

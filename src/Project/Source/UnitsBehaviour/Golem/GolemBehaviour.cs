@@ -295,7 +295,7 @@ namespace Project.Source.UnitsBehaviour.Golem
         public void MoveToBreedingHouse(IBreedingHouseTarget house)
         {
             // Unlike the ritual order, this is checked against IsDefending rather than
-            // AllowsVillagerOrders, and the started event fires even if the transition is refused.
+            // AllowsVillagerOrders.
             if (house == null || !HasFollower || IsDefending)
             {
                 return;
@@ -308,7 +308,14 @@ namespace Project.Source.UnitsBehaviour.Golem
 
             _meleeAttack?.ClearTarget();
             _breedingHouse = house;
-            _fsm.RequestState(GolemStateId.MoveToBreedingHouse);
+            // As with the ritual order, a refused transition (from Following) leaves no stale
+            // house, flag or event.
+            if (!_fsm.RequestState(GolemStateId.MoveToBreedingHouse))
+            {
+                _breedingHouse = null;
+                return;
+            }
+
             BreedingHouseHasBeenRequested = true;
             BreedingHouseStarted?.Invoke();
         }

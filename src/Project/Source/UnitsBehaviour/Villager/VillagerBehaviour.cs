@@ -115,11 +115,24 @@ namespace Project.Source.UnitsBehaviour.Villager
 
             // The golem link is set before the state request because FollowingGolemState.Enter and
             // Tick read it.
+            GolemBehaviour previousGolem = _followGolem;
             _followGolem = golem;
             golem.RegisterFollower(this);
-            // If the villager is Hidden, Sacrifice or Dead this request is refused, but the golem
-            // still keeps the registration.
-            _fsm.RequestState(VillagerStateId.FollowingGolem);
+            // If the villager is Hidden, Sacrifice or Dead this request is refused, and the link
+            // and registration are taken back.
+            if (!_fsm.RequestState(VillagerStateId.FollowingGolem))
+            {
+                golem.UnregisterFollower(this);
+                _followGolem = previousGolem;
+                return;
+            }
+
+            // Following again re-enters the state without its Exit, so a golem followed before
+            // is left here.
+            if (previousGolem != golem)
+            {
+                previousGolem?.UnregisterFollower(this);
+            }
         }
 
         public void ReleaseFromGolem()
