@@ -135,11 +135,9 @@ namespace Project.Source.Visual
             }
 
             _lastCount = count;
-            // Capacity is fixed at 2 here, so the label reads "2/2" and switches to the full
-            // colour once two occupants are present.
-            int capacity = 2;
-            _label.text = $"{count}/{capacity}";
-            _label.color = count >= capacity ? _fullColor : _textColor;
+            // The label switches to the full colour once the house holds MaxCapacity occupants.
+            _label.text = $"{count}/{BreedingHouseTarget.MaxCapacity}";
+            _label.color = count >= BreedingHouseTarget.MaxCapacity ? _fullColor : _textColor;
         }
     }
 }
