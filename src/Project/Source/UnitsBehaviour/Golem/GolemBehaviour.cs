@@ -153,14 +153,14 @@ namespace Project.Source.UnitsBehaviour.Golem
             GameDirector.Current?.Lose("The golem has fallen");
         }
 
-        private void OnWaveStarted(int _waveNumber)
+        private void OnWaveStarted(int waveNumber)
         {
             if (_health != null)
             {
                 // Heals by MaxHealth so the golem ends at full health whatever its current value.
                 _health.Heal(_health.MaxHealth);
                 UnityEngine.Debug.Log(
-                    $"[GolemBehaviour] Wave {_waveNumber} started — " +
+                    $"[GolemBehaviour] Wave {waveNumber} started — " +
                     $"Golem fully healed to {_health.CurrentHealth}/{_health.MaxHealth} HP.");
             }
 
